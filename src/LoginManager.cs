@@ -115,8 +115,7 @@ public class LoginManager : BaseClass {
 		}
 		else {
 			
-			// New player: the sword and shield fields take the first hero's atk and def values
-			// from the config, while hero1.dat below stores levels of 1.
+			// New player: sword and shield start at level 1, as hero1.dat below stores them.
 			strData = ""+
 				"{"+
 				"\"lv\":1,"+			//hero level
@@ -124,8 +123,8 @@ public class LoginManager : BaseClass {
 				"\"map\":1,"+			//current map
 				"\"node\":1,"+			//current node
 				"\"hero_id\":1,"+		//hero_id
-				"\"sword_lv\":"+Utils.jdConfig["game_config"]["heros_config"][0]["atk"].AsInt+","+	//sword level
-				"\"sheild_lv\":"+Utils.jdConfig["game_config"]["heros_config"][0]["def"].AsInt+","+	//shield level
+				"\"sword_lv\":1,"+	//sword level
+				"\"sheild_lv\":1,"+	//shield level
 				"\"pet_id\":0,"+		//pet_id
 				"\"pet_atk\":0,"+		//pet_atk
 				"\"pet_cooldown\":0"+	//pet_cooldown
