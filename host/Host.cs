@@ -155,7 +155,7 @@ public static class Host
 		if (hidden.Contains(field) || field.StartsWith("prefab")) o.SetActive(false);
 		var types = new List<Type>();
 		if (type != typeof(GameObject)) types.Add(type);
-		if (extra.TryGetValue(field, out Type[] more)) types.AddRange(more);
+		if (extra.TryGetValue(field, out Type[] more)) types.AddRange(more.Where(t => parent.gameObject.GetComponent(t) == null && !types.Contains(t)));
 		foreach (Type t in types)
 		{
 			Component c = o.AddComponent(t);

@@ -363,6 +363,17 @@ public class MapManager : BaseClass
 		}
 
 		hero.sprite = heroSP[cntHeroSP];
+
+		// The pet walks too once updatePetSprite has loaded its frames.
+		if(numPetSP > 0)
+		{
+			cntPetSP++;
+			if(cntPetSP >= numPetSP)
+			{
+				cntPetSP = 0;
+			}
+			pet.sprite = petSP[cntPetSP];
+		}
 	}
 
 	void showBubble()

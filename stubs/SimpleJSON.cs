@@ -40,7 +40,7 @@ namespace SimpleJSON
 
 		public int AsInt
 		{
-			get { return (int)AsFloat; }
+			get { return (int)Number; }
 			set
 			{
 				this.value = value.ToString(CultureInfo.InvariantCulture);
@@ -51,12 +51,17 @@ namespace SimpleJSON
 
 		public float AsFloat
 		{
-			get { return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? (float)d : 0f; }
+			get { return (float)Number; }
+		}
+
+		double Number
+		{
+			get { return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : 0; }
 		}
 
 		public bool AsBool
 		{
-			get { return value == "true" || (value != "false" && AsFloat != 0); }
+			get { return value == "true" || (value != "false" && Number != 0); }
 		}
 
 		public override string ToString()

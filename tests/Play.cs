@@ -20,6 +20,7 @@ static class Play
 		Utils.isFirstIn = true;
 		Utils.nodeReplay = 0;
 		UnityEngine.Random.InitState(1);
+		Input.touches = new Touch[0];
 		Host.Start(dir);
 	}
 
