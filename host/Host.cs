@@ -98,6 +98,9 @@ public static class Host
 		GamePlayManager manager = Scene<GamePlayManager>();
 		manager.container.transform.localPosition = new Vector3(-375, 300);
 		manager.monster.GetComponent<Monster>().hpBar.transform.SetParent(manager.barMonster.transform, false);
+		manager.txtCombo.transform.SetParent(manager.comboBox.transform, false);
+		manager.txtGotCoin.transform.SetParent(manager.gotCoin.transform, false);
+		manager.chest.GetComponent<Chest>().chest.gameObject.SetActive(true);
 		foreach (string name in new[] { "btBuy", "btNo" }) Make(manager.buyPanel.transform, name);
 		foreach (string name in new[] { "btYes", "btNo" }) Make(manager.askSeeAdsPanel.transform, name);
 		var pool = Make(manager.transform, "ObjectPool").AddComponent<ObjectPool>();

@@ -389,8 +389,7 @@ public class GamePlayManager : BaseClass {
 		generatePuzzle();
 		showBlock();
 
-		// This starts a new repeating petAttack each time. stopPetActive cancels every pending
-		// petAttack by name.
+		// petManagement replaces any repeating petAttack, so a refill does not add another.
 		if(pet.gameObject.activeSelf)
 		{
 			petManagement();
@@ -693,7 +692,6 @@ public class GamePlayManager : BaseClass {
 			// then chains into showMonsterDie.
 			isPlayable = false;
 			barMonster.SetActive(false);
-			monster.gameObject.SetActive(false);
 			Hashtable ht = new Hashtable();
 			ht.Add("x",10);
 			ht.Add("y",10);
@@ -740,6 +738,7 @@ public class GamePlayManager : BaseClass {
 	{
 		// The first pet attack comes after one full cooldown, then it repeats at the same
 		// interval.
+		CancelInvoke("petAttack");
 		InvokeRepeating("petAttack",Utils.jdPlayer["pet_cooldown"].AsFloat,Utils.jdPlayer["pet_cooldown"].AsFloat);
 	}
 
