@@ -75,8 +75,11 @@ public static class Host
 	static void BuildMap()
 	{
 		MapManager manager = Scene<MapManager>();
-		foreach (Image o in new[] { manager.hero, manager.pet }) o.transform.SetParent(manager.map.transform, false);
+		manager.hero.transform.SetParent(manager.map.transform, false);
+		manager.pet.transform.SetParent(manager.hero.transform, false);
+		manager.pet.transform.localPosition = new Vector3(-80, 0);
 		manager.bubble.transform.SetParent(manager.hero.transform, false);
+		manager.bubble.transform.localPosition = new Vector3(0, 100);
 		manager.map.transform.localPosition = new Vector3(-400, -720);
 		ManageHeroManager panel = manager.managePanel.GetComponent<ManageHeroManager>();
 		JSONNode config = JSON.Parse(Resources.Load<TextAsset>("config").text)["game_config"];
@@ -241,6 +244,7 @@ public static class Host
 				if (image.color != Color.white) s.Append(" color=" + image.color);
 				if (image.fillAmount != 1f) s.Append(" fill=" + image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture));
 			}
+			if (c is Rigidbody2D body && !body.isKinematic) s.Append(" falling");
 			if (c is AudioSource audio) s.Append(" clip=" + audio.clip + " volume=" + audio.volume + (audio.isPlaying ? " playing" : "") + " oneshot=" + audio.lastOneShot);
 		}
 		Console.WriteLine(s);
