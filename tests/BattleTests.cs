@@ -215,7 +215,7 @@ public class BattleTests
 		Assert.Equal("YOU WIN", battle.txtResult.text);
 		Play.Do("wait 1.5");
 		Assert.Equal("chestOpenSP", battle.chest.GetComponent<Chest>().chest.sprite.name);
-		Assert.NotEmpty(Player.All().Where(g => g.GetComponent<Coin>() != null && g.activeInHierarchy));
+		Assert.Contains(Player.All(), g => g.GetComponent<Coin>() != null && g.activeInHierarchy);
 		Assert.Equal("+" + Utils.money, battle.txtGotCoin.text);
 		Assert.InRange(Utils.money, 8, 9);
 		Assert.Equal(Utils.money, Play.Read("data.dat")["money"].AsInt);

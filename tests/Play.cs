@@ -14,6 +14,7 @@ static class Play
 
 	public static void Start(params string[] files)
 	{
+		if (dir != null) Directory.Delete(dir, true);
 		dir = Path.Combine(Path.GetTempPath(), "rpg-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		for (int i = 0; i + 1 < files.Length; i += 2) Write(files[i], files[i + 1]);

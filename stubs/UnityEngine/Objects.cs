@@ -104,7 +104,6 @@ namespace UnityEngine
 				copy.components.Add(cc);
 				map[c] = cc;
 			}
-			copy.transform.children.Clear();
 			copy.transform.parent = null;
 			if (parent != null) { Player.roots.Remove(copy); copy.transform.parent = parent; parent.children.Add(copy.transform); }
 			foreach (Transform child in transform.children) child.gameObject.Copy(copy.transform, map);
@@ -128,12 +127,12 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool awoken, started;
-		internal readonly List<(string method, float due, float repeat)> invokes = new List<(string, float, float)>();
+		internal List<(string method, float due, float repeat)> invokes = new List<(string, float, float)>();
 
 		internal override Component Clone()
 		{
 			var c = (MonoBehaviour)base.Clone();
-			typeof(MonoBehaviour).GetField("invokes", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, new List<(string, float, float)>());
+			c.invokes = new List<(string, float, float)>();
 			c.awoken = c.started = false;
 			return c;
 		}
@@ -171,17 +170,16 @@ namespace UnityEngine
 		public Vector3 localPosition;
 		public Vector3 localScale = new Vector3(1, 1, 1);
 		public Quaternion localRotation = Quaternion.identity;
-		internal Transform parent_;
-		internal readonly List<Transform> children = new List<Transform>();
+		internal List<Transform> children = new List<Transform>();
 
 		internal override Component Clone()
 		{
 			var t = (Transform)base.Clone();
-			typeof(Transform).GetField("children", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(t, new List<Transform>());
+			t.children = new List<Transform>();
 			return t;
 		}
 
-		public Transform parent { get { return parent_; } internal set { parent_ = value; } }
+		public Transform parent { get; internal set; }
 
 		Vector3 lossyScale { get { return parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale); } }
 
