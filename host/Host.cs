@@ -21,7 +21,7 @@ public static class Host
 	static readonly HashSet<string> hidden = new HashSet<string> {
 		"splash", "how2Page", "circle", "bubble", "managePanel", "replayAlert", "buyHeroPanel", "buyPetPanel",
 		"attack", "attackMe", "attackMeClaw", "attackMeShield", "askSeeAdsPanel", "grave", "smokes", "comboBox",
-		"dim", "chest", "btOK", "gotCoin", "bossAlert", "buyPanel", "arrow", "alertPopup" };
+		"dim", "chest", "btOK", "gotCoin", "bossAlert", "buyPanel", "arrow", "alertPopup", "monster" };
 
 	// The components that the scripts look up on the objects of these fields.
 	static readonly Dictionary<string, Type[]> extra = new Dictionary<string, Type[]> {
@@ -49,7 +49,11 @@ public static class Host
 		int i = Array.IndexOf(args, "--data");
 		Start(i >= 0 && i + 1 < args.Length ? args[i + 1] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".puzzle-rpg"));
 		string line;
-		while ((line = Console.ReadLine()) != null && Command(line)) { }
+		while ((line = Console.ReadLine()) != null)
+		{
+			try { if (!Command(line)) break; }
+			catch (Exception e) { Console.WriteLine("cannot do '" + line + "': " + e.Message); }
+		}
 	}
 
 	/// <summary>Sets the save folder and loads the first scene.</summary>
