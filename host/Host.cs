@@ -86,7 +86,7 @@ public static class Host
 		manager.bubble.transform.localPosition = new Vector3(0, 100);
 		manager.map.transform.localPosition = new Vector3(-400, -720);
 		ManageHeroManager panel = manager.managePanel.GetComponent<ManageHeroManager>();
-		JSONNode config = JSON.Parse(Resources.Load<TextAsset>("config").text)["game_config"];
+		JSONNode config = Utils.jdConfig["game_config"];
 		foreach (bool isPet in new[] { false, true })
 		{
 			GameObject buyPanel = isPet ? panel.buyPetPanel : panel.buyHeroPanel;
