@@ -247,7 +247,7 @@ public class Draggable : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 
 	public void isReadyForDrag(bool isReady)
 	{
-		isReadyDrag = true;
+		isReadyDrag = isReady;
 	}
 
 	public float getMapScale()

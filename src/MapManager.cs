@@ -350,6 +350,8 @@ public class MapManager : BaseClass
 		//Show Interaitial
 		if(isShowIterstitial)
 		{
+			// Once per cleared fifth stage, not again on each map switch.
+			isShowIterstitial = false;
 			Utils.ads.onClickShowInterstitial();
 		}
 	}

@@ -333,10 +333,10 @@ public class GamePlayManager : BaseClass {
 	/// </summary>
 	void monsterShowComplete()
 	{
-		isPlayable = true;
 		barMonster.SetActive(true);
 		if(File.Exists(Utils.localPath + "how2.dat"))
 		{
+			isPlayable = true;
 			Utils.ads.onClickShowHideBanner(true);
 			Invoke("monsterStartCoolDown",1.0f);
 			startNewGame();
@@ -557,8 +557,9 @@ public class GamePlayManager : BaseClass {
 			showWink(firstID,secondID,firstColor);
 			showAttackMonster();
 
-			// A full clear brings a new board after 0.5 s. The monster and wave stay the same.
-			if(cntComplete >= maxComplete)
+			// A full clear brings a new board after 0.5 s while the monster lives. After a kill the
+			// next wave brings its own board.
+			if(cntComplete >= maxComplete && monster.GetComponent<Monster>().monsterHP > 0)
 			{
 				Invoke("startNewGame",0.5f);
 			}

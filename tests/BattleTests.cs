@@ -104,7 +104,7 @@ public class BattleTests
 		Assert.True(battle.how2Page.activeSelf);
 		Assert.True(File.Exists(Path.Combine(Play.dir, "how2.dat")));
 		Assert.False(battle.container.activeSelf);
-		Play.Do("click onClickCloseHow2Page", "wait 1");
+		Play.Do("tap 300 500", "click onClickCloseHow2Page", "wait 1");
 		Assert.False(battle.how2Page.activeSelf);
 		Assert.Equal(36, Blocks().Length);
 

@@ -84,6 +84,7 @@ public class MapTests
 		At(1, 4);
 		Utils.nextNodeID = 5;
 		Assert.Contains("[ads] interstitial", Output(() => { Reload(); Play.Do("wait 2"); }));
+		Assert.DoesNotContain("[ads] interstitial", Output(() => Play.Do("click onClickArrowRight", "wait 2")));
 		At(1, 3);
 		Utils.nextNodeID = 4;
 		Assert.DoesNotContain("[ads] interstitial", Output(() => { Reload(); Play.Do("wait 2"); }));
@@ -232,6 +233,10 @@ public class MapTests
 		Assert.Equal(0.9f, map.transform.localScale.x, 3);
 		Assert.InRange(map.transform.localPosition.x, 400f - 1600f * 0.9f, -400f);
 		Assert.InRange(map.transform.localPosition.y, 720f - 2400f * 0.9f, -720f);
+		drag.isReadyForDrag(false);
+		Pinch(TouchPhase.Began, 100);
+		Pinch(TouchPhase.Moved, 0);
+		Assert.Equal(0.9f, map.transform.localScale.x, 3);
 		Input.touches = new Touch[0];
 	}
 
