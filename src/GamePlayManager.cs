@@ -159,7 +159,7 @@ public class GamePlayManager : BaseClass {
 
 		// The layout is designed for an 800-pixel-wide screen. At 1600 pixels, scale is 2 and a
 		// 125-unit block covers 250 pixels.
-		scale = (float)Screen.width * 1.0f / 800.0f;
+		scale = Screen.width / 800.0f;
 		bwScale = bw * scale;
 
 		// Map node ids start at 1 and the array starts at 0. A replay id above zero overrides the
@@ -457,7 +457,7 @@ public class GamePlayManager : BaseClass {
 			for(h=0;h<horizontal;h++)
 			{
 				col = colorList[(v*horizontal) + h];
-				blockObject = (GameObject)Instantiate(prefabBlock);
+				blockObject = Instantiate(prefabBlock);
 				blockObject.transform.SetParent(container.transform,false);
 				blockObject.transform.localPosition = new Vector3(h*bw,-v*bw,-100);
 
@@ -610,7 +610,7 @@ public class GamePlayManager : BaseClass {
 		// floating number below.
 		monster.GetComponent<Monster>().attack(Utils.atk + (combo*2) + (int)Utils.sword);
 
-		GameObject dmg = (GameObject)Instantiate(prefabNumber);
+		GameObject dmg = Instantiate(prefabNumber);
 		dmg.SetActive(true);
 		dmg.transform.SetParent(effectPanel.transform,false);
 		dmg.transform.localPosition = new Vector3(monsterPos.x+Random.Range(-10,10) , monsterPos.y+Random.Range(-10,10) , -100);
@@ -1015,7 +1015,7 @@ public class GamePlayManager : BaseClass {
 			Utils.nextNodeID ++;
 		}
 
-		GameObject dmg = (GameObject)Instantiate(prefabNumber);
+		GameObject dmg = Instantiate(prefabNumber);
 		dmg.SetActive(true);
 		dmg.transform.SetParent(effectPanel.transform,false);
 		dmg.transform.localPosition = new Vector3(monsterPos.x+Random.Range(-10,10) , monsterPos.y+Random.Range(-10,10) , -100);

@@ -30,7 +30,7 @@ public class LoginManager : BaseClass {
 
 	void Awake() {
 		// Keeps the display awake while the title screen runs.
-		Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 				
 		
 		TextAsset tsConfig = Resources.Load<TextAsset>("config");
@@ -59,7 +59,7 @@ public class LoginManager : BaseClass {
 
 		// The ratio collapses to one of two values: narrower than 0.7 (tall portrait, e.g.
 		// 720/1280 = 0.5625) gives 1.0, anything wider gives 0.75.
-		Utils.ratio = (Screen.width*1.0f)/(Screen.height*1.0f);
+		Utils.ratio = (float)Screen.width/Screen.height;
 		if (Utils.ratio < 0.7f) {
 			Utils.ratio = 1.0f;
 		}

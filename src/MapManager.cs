@@ -49,7 +49,7 @@ public class MapManager : BaseClass
 		txtMoney.text = ""+Utils.money;
 
 		// Example: an 800 px wide screen with ratio 1 gives scale 1.
-		scale = Screen.width*1f/800f*Utils.ratio;
+		scale = Screen.width/800f*Utils.ratio;
 
 		// A new stage was just cleared (nodeID behind nextNodeID) and this is not a replay, so
 		// progress advances. Otherwise the map is only shown.
