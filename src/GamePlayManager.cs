@@ -406,8 +406,7 @@ public class GamePlayManager : BaseClass {
 		colorList = new Color[maxComplete];
 		colorIndexList = new int[maxComplete];
 		int col;
-		int max =  vertical * horizontal;
-		for(i=0;i<max;i=i+2)
+		for(i=0;i<maxComplete;i=i+2)
 		{
 			col = Random.Range(0,colorRange);
 			colorList[i] = Utils.colorDict[col];
@@ -417,7 +416,7 @@ public class GamePlayManager : BaseClass {
 		}
 
 		// random
-		for(i=0;i<max;i++)
+		for(i=0;i<maxComplete;i++)
 		{
 			Color col1 = colorList[i];
 			int rand = Random.Range(i,colorList.Length);
@@ -1039,10 +1038,8 @@ public class GamePlayManager : BaseClass {
 		// Converts screen pixels into container-relative coordinates. The origin is the
 		// container's top-left, y is flipped so it grows downward, and the container offset is
 		// scaled by the screen factor.
-		Vector2 res = new Vector2((mousePos.x - (Screen.width*0.5f)) - (container.transform.localPosition.x*scale),
-		                          ((mousePos.y - (Screen.height*0.5f)) - (container.transform.localPosition.y*scale)) * -1);
-
-		return res;
+		return new Vector2((mousePos.x - (Screen.width*0.5f)) - (container.transform.localPosition.x*scale),
+		                   ((mousePos.y - (Screen.height*0.5f)) - (container.transform.localPosition.y*scale)) * -1);
 	}
 
 	void onSelectUnityAds()

@@ -112,8 +112,8 @@ public class ManageHeroManager : BaseClass {
 		// per level (level 10 costs 1500).
 		swordPrice = 200 + Utils.jdPlayer["sword_lv"].AsInt*50;
 		shieldPrice = 500 + Utils.jdPlayer["sheild_lv"].AsInt*100;
-		txtSwordPrice.text = ""+(200 + Utils.jdPlayer["sword_lv"].AsInt*50);
-		txtShieldPrice.text = ""+(500 + Utils.jdPlayer["sheild_lv"].AsInt*100);
+		txtSwordPrice.text = ""+swordPrice;
+		txtShieldPrice.text = ""+shieldPrice;
 	}
 	
 	void animateHero () {

@@ -230,7 +230,7 @@ public class MapManager : BaseClass
 		}
 		hero.sprite = heroSP[0];
 
-		txtMoney.text = ""+Utils.money.ToString("n0");
+		txtMoney.text = Utils.money.ToString("n0");
 
 		// CancelInvoke above keeps repeated calls from stacking walk timers.
 		InvokeRepeating("heroWalk", 0.5f, 0.5f);
@@ -255,7 +255,7 @@ public class MapManager : BaseClass
 		}
 		pet.sprite = petSP[0];
 
-		txtMoney.text = ""+Utils.money.ToString("n0");
+		txtMoney.text = Utils.money.ToString("n0");
 		
 		InvokeRepeating("heroWalk", 0.5f, 0.5f);
 	}
