@@ -58,7 +58,7 @@ public class GamePlayManager : BaseClass {
 	float scale;
 
 	float bw;
-	float bwSquare;
+	float bwHalf;
 	float bwScale;
 
 	int colorRange;
@@ -131,7 +131,7 @@ public class GamePlayManager : BaseClass {
 		secondID = -1;
 
 		bw = 125.0f;
-		bwSquare = bw * 0.5f;
+		bwHalf = bw * 0.5f;
 
 		combo = 0;
 		earned = 0;
@@ -580,21 +580,21 @@ public class GamePlayManager : BaseClass {
 		// fewer sparkles.
 		for(int i=0;i<3;i++)
 		{
-			GameObject win = ObjectPool.instance.getPoolObject();
-			if(win == null) return;
-			win.SetActive(true);
-			win.GetComponent<Wink>().addData(color * 0.5f);
-			win.transform.SetParent(container.transform,false);
+			GameObject wink = ObjectPool.instance.getPoolObject();
+			if(wink == null) return;
+			wink.SetActive(true);
+			wink.GetComponent<Wink>().addData(color * 0.5f);
+			wink.transform.SetParent(container.transform,false);
 			// Puts the sparkle at the centre of the cell. For example, id 8 in a 6-wide grid is
 			// column 2, row 1, so the position is (250+62.5, -125-62.5).
-			win.transform.localPosition = new Vector3((id1 % horizontal) * bw + bwSquare,Mathf.Floor(id1/horizontal) * -bw - bwSquare , -200);
+			wink.transform.localPosition = new Vector3((id1 % horizontal) * bw + bwHalf,Mathf.Floor(id1/horizontal) * -bw - bwHalf , -200);
 
-			win = ObjectPool.instance.getPoolObject();
-			if(win == null) return;
-			win.SetActive(true);
-			win.GetComponent<Wink>().addData(color * 0.5f);
-			win.transform.SetParent(container.transform,false);
-			win.transform.localPosition = new Vector3((id2 % horizontal) * bw + bwSquare,Mathf.Floor(id2/horizontal) * -bw - bwSquare , -200);
+			wink = ObjectPool.instance.getPoolObject();
+			if(wink == null) return;
+			wink.SetActive(true);
+			wink.GetComponent<Wink>().addData(color * 0.5f);
+			wink.transform.SetParent(container.transform,false);
+			wink.transform.localPosition = new Vector3((id2 % horizontal) * bw + bwHalf,Mathf.Floor(id2/horizontal) * -bw - bwHalf , -200);
 		}
 	}
 
@@ -1014,11 +1014,11 @@ public class GamePlayManager : BaseClass {
 			Utils.nextNodeID ++;
 		}
 
-		GameObject dmg = Instantiate(prefabNumber);
-		dmg.SetActive(true);
-		dmg.transform.SetParent(effectPanel.transform,false);
-		dmg.transform.localPosition = new Vector3(monsterPos.x+Random.Range(-10,10) , monsterPos.y+Random.Range(-10,10) , -100);
-		dmg.GetComponent<Number>().addCoin(earned);
+		GameObject coinNumber = Instantiate(prefabNumber);
+		coinNumber.SetActive(true);
+		coinNumber.transform.SetParent(effectPanel.transform,false);
+		coinNumber.transform.localPosition = new Vector3(monsterPos.x+Random.Range(-10,10) , monsterPos.y+Random.Range(-10,10) , -100);
+		coinNumber.GetComponent<Number>().addCoin(earned);
 
 		chest.GetComponent<Chest>().startPlay(earned);
 	}
